@@ -10,7 +10,7 @@ namespace GartaLix
   {
     public string Key { get; set; }
     public string Secret { get; set; }
-    private static string urlBase = @"https://credentials-service.example/credenciales/";
+    private static string urlBase => Environment.GetEnvironmentVariable("URL_CREDENCIALES") ?? @"https://credentials-service.example/credenciales/";
 
     /// <summary>
     /// Order of sources: first the CLAVE_S3 and SECRET_S3 environment variables (only when both are

@@ -44,6 +44,7 @@ namespace GartaLix
       {
         subidorMinio.ServiceURL = "https://s3.us-east-2.wasabisys.com";
       }
+      subidorMinio.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? subidorMinio.ServiceURL;
 
 
       // This Wasabi client is always built first, even for AmazonAWS and Oracle, which overwrite

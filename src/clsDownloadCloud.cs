@@ -42,6 +42,7 @@ namespace GartaLix
       {
         subidorMinio.ServiceURL = "https://s3.us-east-2.wasabisys.com";
       }
+      subidorMinio.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? subidorMinio.ServiceURL;
 
 
       // Built for every provider; the AmazonAWS and Oracle branches replace it.

@@ -1,4 +1,5 @@
 using Amazon;
+using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.S3.Transfer;
@@ -61,6 +62,7 @@ namespace GartaLix
         {
           subidorMinio.ServiceURL = "https://s3.us-east-2.wasabisys.com";
         }
+        subidorMinio.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? subidorMinio.ServiceURL;
 
 
         // Created for every provider and replaced below for AmazonAWS and Oracle.
