@@ -207,9 +207,10 @@ namespace GartaLix
         res.Key = KeyName;
         res.ByteRange = new ByteRange(0, 10);
 
-        var respuesta = await s3Client.GetObjectAsync(res);
-
-        return true;
+        using (var respuesta = await s3Client.GetObjectAsync(res))
+        {
+          return true;
+        }
       }
       catch (Exception)
       {
