@@ -73,7 +73,7 @@ namespace GartaLix
           s3Client = new AmazonS3Client(keyAWS, secretAWS, RegionEndpoint.USEast1);
         }
 
-        domainResponse = "https://objectstorage.us-ashburn-1.oraclecloud.com/n/YOUR_OCI_NAMESPACE/b/" + Bucket + @"/o/"; ;
+        domainResponse = "https://objectstorage.us-ashburn-1.oraclecloud.com/n/YOUR_OCI_NAMESPACE/b/" + Bucket + @"/o/";
       }
 
     }
