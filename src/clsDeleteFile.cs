@@ -33,7 +33,7 @@ namespace GartaLix
       // and the client.
       domainResponse = "https://s3.wasabisys.com/" + Bucket + @"/";
 
-      var subidorMinio = new AmazonS3Config
+      var configWasabi = new AmazonS3Config
       {
         ServiceURL = "https://s3.wasabisys.com",
         Timeout = TimeSpan.FromMinutes(30)
@@ -42,14 +42,14 @@ namespace GartaLix
       // Only East2 moves Wasabi to a regional endpoint; East1 keeps the general Wasabi address.
       if (zona == S3Zone.East2)
       {
-        subidorMinio.ServiceURL = "https://s3.us-east-2.wasabisys.com";
+        configWasabi.ServiceURL = "https://s3.us-east-2.wasabisys.com";
       }
-      subidorMinio.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? subidorMinio.ServiceURL;
+      configWasabi.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? configWasabi.ServiceURL;
 
 
       // This Wasabi client is always built first, even for AmazonAWS and Oracle, which overwrite
       // it below.
-      s3Client = new AmazonS3Client(keyAWS, secretAWS, subidorMinio);
+      s3Client = new AmazonS3Client(keyAWS, secretAWS, configWasabi);
 
       if (Proveedor == ProveedorS3.AmazonAWS)
       {

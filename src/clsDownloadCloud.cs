@@ -31,7 +31,7 @@ namespace GartaLix
 
       domainResponse = "https://s3.wasabisys.com/" + Bucket + @"/";
 
-      var subidorMinio = new AmazonS3Config
+      var configWasabi = new AmazonS3Config
       {
         ServiceURL = "https://s3.wasabisys.com",
         Timeout = TimeSpan.FromMinutes(30)
@@ -40,13 +40,13 @@ namespace GartaLix
       // Only East2 moves Wasabi to a regional endpoint; East1 keeps the general address.
       if (zona == S3Zone.East2)
       {
-        subidorMinio.ServiceURL = "https://s3.us-east-2.wasabisys.com";
+        configWasabi.ServiceURL = "https://s3.us-east-2.wasabisys.com";
       }
-      subidorMinio.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? subidorMinio.ServiceURL;
+      configWasabi.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? configWasabi.ServiceURL;
 
 
       // Built for every provider; the AmazonAWS and Oracle branches replace it.
-      s3Client = new AmazonS3Client(keyAWS, secretAWS, subidorMinio);
+      s3Client = new AmazonS3Client(keyAWS, secretAWS, configWasabi);
 
       if (Proveedor == ProveedorS3.AmazonAWS)
       {

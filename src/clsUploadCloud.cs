@@ -51,7 +51,7 @@ namespace GartaLix
 
         domainResponse = "https://s3.wasabisys.com/" + Bucket + @"/";
 
-        var subidorMinio = new AmazonS3Config
+        var configWasabi = new AmazonS3Config
         {
           ServiceURL = "https://s3.wasabisys.com",
           Timeout = TimeSpan.FromMinutes(30)
@@ -60,13 +60,13 @@ namespace GartaLix
         // Only East2 moves Wasabi to a regional endpoint.
         if (zona == S3Zone.East2)
         {
-          subidorMinio.ServiceURL = "https://s3.us-east-2.wasabisys.com";
+          configWasabi.ServiceURL = "https://s3.us-east-2.wasabisys.com";
         }
-        subidorMinio.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? subidorMinio.ServiceURL;
+        configWasabi.ServiceURL = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? configWasabi.ServiceURL;
 
 
         // Created for every provider and replaced below for AmazonAWS and Oracle.
-        s3Client = new AmazonS3Client(keyAWS, secretAWS, subidorMinio);
+        s3Client = new AmazonS3Client(keyAWS, secretAWS, configWasabi);
 
         if (Proveedor == ProveedorS3.AmazonAWS)
         {
