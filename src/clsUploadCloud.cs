@@ -202,12 +202,12 @@ namespace GartaLix
     {
       try
       {
-        var res = new GetObjectRequest();
-        res.BucketName = BucketName;
-        res.Key = KeyName;
-        res.ByteRange = new ByteRange(0, 10);
+        var request = new GetObjectRequest();
+        request.BucketName = BucketName;
+        request.Key = KeyName;
+        request.ByteRange = new ByteRange(0, 10);
 
-        using (var respuesta = await s3Client.GetObjectAsync(res))
+        using (var respuesta = await s3Client.GetObjectAsync(request))
         {
           return true;
         }
